@@ -229,7 +229,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
             {
 
 				sent.CreateTime = DateTime.Now;
-				await redisCachesService.ListAddAsync(Constant.LogSmsRedis, sent, false);
+				await redisCachesService.ListAddAsync(RedisLogKey, sent, false);
 			}      
         }
 
@@ -261,7 +261,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
             var list = new List<SmsSent>();
 			if (Config.IsLogs)
 			{
-			    list = (await redisCachesService.ListGetAsync<SmsSent>(Constant.LogSmsRedis)).ToList();
+			    list = (await redisCachesService.ListGetAsync<SmsSent>(RedisLogKey)).ToList();
 			}
 			return list;
 		}
