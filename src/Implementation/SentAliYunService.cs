@@ -55,12 +55,12 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
 					result = await logsService.SaveLogErrorAsync(log, ServiceLogsSave.Redis);
 				}
             }
-			catch (Exception xxx)
+			catch (Exception ex)
 			{
 				var log = new LogErrorObjectModel()
 				{
 					EnterParameters = "Sent:" + StringHelper.Serialize(sent),
-					ExceptionResults = xxx,
+					ExceptionResults = ex,
 					Name = "SentAliYunService",
 					Method = "SentSms",
 					Operator = "",
