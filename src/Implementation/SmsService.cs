@@ -135,7 +135,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
                     sent.TemplateParam = StringHelper.Serialize(data);
                 }
 
-                result =await (serviceProvider.GetRequiredKeyedService<ISentService>(Config.SendName)).SentSmsAsync(sent, Config, _logger);
+                result =await serviceProvider.GetRequiredKeyedService<ISentService>(Config.SendName).SentSmsAsync(sent, Config, _logger);
             }
             else
             {
