@@ -1,8 +1,9 @@
 // Stand-in for the AlibabaCloud SMS SDK, which NuGet does not serve here. It sends nothing over the network:
-// it refuses a call the gateway would refuse, else delivers the message as one line on standard output.
+// it refuses a call the gateway would refuse (a TemplateParam that is not JSON with a business error code in the body), else delivers the message as one line on standard output.
 using AlibabaCloud.OpenApiClient.Models;
 using AlibabaCloud.SDK.Dysmsapi20170525.Models;
 using AlibabaCloud.TeaUtil.Models;
+using System.Text.Json;
 
 namespace AlibabaCloud.OpenApiClient.Models
 {
@@ -39,6 +40,15 @@ namespace AlibabaCloud.SDK.Dysmsapi20170525.Models
 	public class SendSmsResponse
 	{
 		public int? StatusCode { get; set; }
+
+		public SendSmsResponseBody Body { get; set; }
+	}
+
+	public class SendSmsResponseBody
+	{
+		public string Code { get; set; }
+
+		public string Message { get; set; }
 	}
 }
 
@@ -63,8 +73,16 @@ namespace AlibabaCloud.SDK.Dysmsapi20170525
 			{
 				throw new ArgumentException("PhoneNumbers, SignName and TemplateCode are required");
 			}
+			try
+			{
+				JsonDocument.Parse(string.IsNullOrEmpty(request.TemplateParam) ? "{}" : request.TemplateParam).Dispose();
+			}
+			catch (JsonException)
+			{
+				return Task.FromResult(new SendSmsResponse { StatusCode = 200, Body = new SendSmsResponseBody { Code = "isv.INVALID_JSON_PARAM", Message = "JSON参数不合法" } });
+			}
 			Console.WriteLine($"SMS to {request.PhoneNumbers} [{request.SignName}] {request.TemplateCode} {request.TemplateParam}");
-			return Task.FromResult(new SendSmsResponse { StatusCode = 200 });
+			return Task.FromResult(new SendSmsResponse { StatusCode = 200, Body = new SendSmsResponseBody { Code = "OK", Message = "OK" } });
 		}
 	}
 }

@@ -39,6 +39,10 @@ namespace NormeLor.Service.Plugin.Sms.Tests
 			Assert.False((await sms.CheckSmsCodeAsync(Sent("123456"))).Success);
 			Assert.Equal("验证成功", (await sms.CheckSmsCodeAsync(Sent("999999"))).Msg);
 			Assert.False((await sms.CheckSmsCodeAsync(Sent("999999"))).Success);
+
+			// without its settings the service does not start, rather than hand out the default code
+			File.Delete(Path.Combine(AppContext.BaseDirectory, "config/Sms.json"));
+			Assert.ThrowsAny<Exception>(() => Program.CreateProvider().GetRequiredService<ISmsService>());
 		}
 
 		[Fact]
@@ -47,6 +51,11 @@ namespace NormeLor.Service.Plugin.Sms.Tests
 			var sms = Start(new SmsConfig { IsSent = true, SignName = "签名", AccessKeyId = "id", AccessKeySecret = "secret" });
 			Assert.True((await sms.SentSmsAsync(Sent("123456"))).Success);
 			Assert.True((await sms.CheckSmsCodeAsync(Sent("123456"))).Success);
+			// the gateway answers a business error in the body: nothing was sent
+			var refused = Sent("123456", "13900139000");
+			refused.TemplateParam = "code=123456";
+			Assert.False((await sms.SentSmsAsync(refused)).Success);
+			Assert.False((await sms.CheckSmsCodeAsync(refused)).Success);
 
 			sms = Start(new SmsConfig { IsSent = true, SignName = "签名" });
 			Assert.False((await sms.SentSmsAsync(Sent("123456"))).Success);
@@ -83,11 +92,14 @@ namespace NormeLor.Service.Plugin.Sms.Tests
 		{
 			var sms = Start(new SmsConfig { DayIp = 2, DayMobile = 2 });
 			var wrong = Sent("000000");
+			await sms.SentSmsAsync(Sent("1"), Minutes: 0);
 			await sms.CheckSmsCodeAsync(wrong);
 			Assert.True((await sms.CheckMobileAsync(wrong.Mobile, wrong.IpCode)).Success);
 			await sms.CheckSmsCodeAsync(wrong);
 			Assert.Equal("此地址发送短信过多,请稍后再试!", (await sms.CheckMobileAsync("13900139000", wrong.IpCode)).Msg);
 			Assert.Equal("此手机发送短信过多,请稍后再试!", (await sms.CheckMobileAsync(wrong.Mobile, "")).Msg);
+			// the code sent before can no longer be guessed
+			Assert.False((await sms.CheckSmsCodeAsync(Sent("999999"))).Success);
 		}
 
 		[Fact]
@@ -98,7 +110,7 @@ namespace NormeLor.Service.Plugin.Sms.Tests
 			Assert.False((await sms.CheckSmsCodeAsync(Sent(""))).Success);
 			Assert.True((await sms.SentSmsAsync(Sent("1"))).Success);
 			Assert.False((await sms.CheckSmsCodeAsync(Sent("123456"))).Success);
-			Assert.True((await sms.CheckSmsCodeAsync(Sent("999999"))).Success);
+			Assert.Equal("验证成功", (await sms.CheckSmsCodeAsync(Sent("999999"))).Msg);
 			// a verified code lets the next one be sent at once
 			Assert.True((await sms.SentSmsAsync(Sent("1"))).Success);
 		}

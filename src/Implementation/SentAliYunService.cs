@@ -37,7 +37,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
 				};
 				RuntimeOptions runtime = new RuntimeOptions();
 				SendSmsResponse sentResult = await _client.SendSmsWithOptionsAsync(sendSmsRequest, runtime);
-				if (sentResult.StatusCode > 0)
+				if (sentResult.StatusCode > 0 && sentResult.Body?.Code == "OK")
 				{
 					result.Success = true;
 				}

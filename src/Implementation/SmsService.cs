@@ -97,7 +97,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
 
                 key = "Sms_" + mobile + "sum";
                 int SentSum = await generalCacheServer.GetAsync<int>(key, 0);
-                if (Config.DayMobile > 0 && SentSum > Config.DayMobile)
+                if (Config.DayMobile > 0 && SentSum >= Config.DayMobile)
                 {
                     result.Msg = "此手机发送短信过多,请稍后再试!";
                     return result;
@@ -168,6 +168,11 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
                         result.Msg = "验证码已超时,请重新获取!";
                         await redisCachesService.HashMinutehRemoveAsync(RedisKey, key);
                     }
+                    else if (Config.DayMobile > 0 && await redisCachesService.HashAtomDayCheckAsync(RedisMobileKey, sent.Mobile, Config.DayMobile))
+                    {
+                        result.Msg = "验证码错误次数过多,请稍后再试!";
+                        await redisCachesService.HashMinutehRemoveAsync(RedisKey, key);
+                    }
                     else if (sent.Code == smscache.Code)
                     {
                         result.Success = true;
@@ -198,6 +203,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
                 {
                     await generalCacheServer.RemoveAsync(key);
                     result.Success = true;
+                    result.Msg = "验证成功";
                     key = "Sms_" + sent.Mobile + "time";
                     await generalCacheServer.SetAsync(key, DateTime.Now.AddMinutes(-10), 3600);
                 }
@@ -277,7 +283,7 @@ namespace NormeLor.Service.Plugin.Sms.Implementation
             }
             catch
             {
-
+                throw;
             }
             return backinfo;
         }
